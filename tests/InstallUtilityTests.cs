@@ -72,10 +72,7 @@ namespace OGImportAPXInstallUtility.Tests
 
         Dictionary<string, string> Values(string key)
         {
-            string file = Path.Combine(KeyFolder(key), "values.xml");
-            if (!File.Exists(file))
-                return new Dictionary<string, string>();
-            return XDocument.Load(file).Root.Elements("value").ToDictionary(v => (string)v.Attribute("name"), v => v.Value);
+            return XDocument.Load(Path.Combine(KeyFolder(key), "values.xml")).Root.Elements("value").ToDictionary(v => (string)v.Attribute("name"), v => v.Value);
         }
 
         void WriteValues(string key, params string[] namesAndValues)
