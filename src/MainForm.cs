@@ -146,6 +146,10 @@ namespace OGImportAPXInstallUtility
 			}
 			catch
 			{
+				// Without a usable install folder there is nothing to install or uninstall.
+				if(mainForm.opMode != OperationMode.None)
+					MessageBox.Show(string.Format("Wrong install directory: ({0})", mainForm.installDir), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
 			}
 
 			// With neither -i nor -u given, opMode stays None and nothing is done.

@@ -50,7 +50,9 @@ namespace OGImportAPXInstallUtility
 
             if (hiveAC != null)
             {
-                return hiveAC.GetSubKeyNames();
+                string[] versions = hiveAC.GetSubKeyNames();
+                hiveAC.Close();
+                return versions;
             }
             else
                 return null;
@@ -78,6 +80,7 @@ namespace OGImportAPXInstallUtility
                     else if ((archiCADRegistryKey.IndexOf(" INT") >= 0) || (archiCADRegistryKey.IndexOf(" USA") >= 0) ||
                          (archiCADRegistryKey.IndexOf(" ENU") >= 0) || (archiCADRegistryKey.IndexOf(" GER") >= 0))
                         path = path + "\\Add-Ons";
+                    regKey.Close();
                 }
                 else
                 {
@@ -209,6 +212,7 @@ namespace OGImportAPXInstallUtility
                 {
                     MessageBox.Show(ex.Message, ex.Source, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+                manager.Close();
             }
             else // Add-On manager doesn't exist
             {
@@ -230,11 +234,14 @@ namespace OGImportAPXInstallUtility
                             newManager.SetValue("Actual Path", AddOnPath(archiCADKey));
                             newManager.SetValue("Use Default Location", 1);
 
+                            RegistryKey addOnManager = newManager;
                             newManager = newManager.CreateSubKey("Include");
+                            addOnManager.Close();
 
                             if (newManager != null)
                             {
                                 RegisterAddOnPath(newManager, 1);
+                                newManager.Close();
                                 result = true;
                             }
                         }
@@ -244,6 +251,7 @@ namespace OGImportAPXInstallUtility
                     {
                         MessageBox.Show(ex.Message, ex.Source, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
+                    archiCAD.Close();
                 }
 
             }
@@ -306,6 +314,7 @@ namespace OGImportAPXInstallUtility
                                             hiveACinclude.DeleteValue("#" + k + ".");
                                         }
                                         --num;
+                                        --j; // The next entry now stands at #j. and is checked again
                                     }
                                 }
                                 // The count is written back as a string, the same form
@@ -317,6 +326,7 @@ namespace OGImportAPXInstallUtility
                         {
                             MessageBox.Show(ex.Message, ex.Source, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
+                        hiveACinclude.Close();
                     }
                 }
             }
