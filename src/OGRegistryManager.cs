@@ -167,7 +167,7 @@ namespace OGImportAPXInstallUtility
                 // If Add-On manager exists, get the last Include key
                 try
                 {
-                    object keyVal = (object)manager.GetValue("Include Number");
+                    object keyVal = manager.GetValue("Include Number");
 
                     // A missing count is treated as an empty list, so the add-on gets number 1.
                     if (keyVal != null)
