@@ -141,7 +141,7 @@ namespace OGImportAPXInstallUtility
 			
 			try
 			{
-				string ownPath = Path.Combine(mainForm.installDir, "OrthoGraphImport.apx");
+				string ownPath = Path.Combine(mainForm.installDir, OGConstans.OGAddonFileName);
 				Uri test = new Uri(ownPath);
 			}
 			catch

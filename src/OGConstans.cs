@@ -11,9 +11,6 @@ namespace OGImportAPXInstallUtility
         /// </summary>
         public const string RegKey_ArchiCAD_Root = "SOFTWARE\\Graphisoft\\ArchiCAD\\";
         public const string OGAddonFolder = "Add-Ons\\";
-        /// <summary>
-        /// RegisterOGAddon matches existing entries with a literal copy of this name.
-        /// </summary>
         public const string OGAddonFileName = "OrthoGraphImport.apx";
     }
 }

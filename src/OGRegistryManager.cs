@@ -32,9 +32,9 @@ namespace OGImportAPXInstallUtility
                 // This avoids a doubled separator whether or not the install directory ends in a
                 // backslash.
                 if (path.EndsWith("\\"))
-                    path = path + "Add-Ons\\";
+                    path = path + OGConstans.OGAddonFolder;
                 else
-                    path = path + "\\Add-Ons\\";
+                    path = path + "\\" + OGConstans.OGAddonFolder;
                 return path;
             }
         }
@@ -184,7 +184,7 @@ namespace OGImportAPXInstallUtility
                             if (name.StartsWith("#"))
                             {
                                 string data = (string)manager.GetValue(name);
-                                if (data.EndsWith("OrthoGraphImport.apx"))
+                                if (data.EndsWith(OGConstans.OGAddonFileName))
                                 {
                                     UpdateAddOnPath(manager, name);
                                     existed = true;
