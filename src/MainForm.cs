@@ -159,7 +159,7 @@ namespace OGImportAPXInstallUtility
 					mainForm.InstallOGImportAPX();
 					break;
 				case OperationMode.Unisntall:
-					mainForm.UnistallUGImportAPX();
+					mainForm.UninstallOGImportAPX();
 					break;
 			} // switch(mainForm.opMode)
 		}
@@ -223,7 +223,7 @@ namespace OGImportAPXInstallUtility
 			} // if(ACVersions != null)
 		}
 
-		public void UnistallUGImportAPX()
+		public void UninstallOGImportAPX()
 		{		
 			OGRegistryManager.UnregisterOGAddon();
 		}
